@@ -89,9 +89,9 @@ namespace DatabaseSample
         }
 
         /// <summary>
-        /// Runs inserts, then updates, then deletes on one connection without a transaction. A
-        /// queue is cleared only after all its statements ran, so after a failure it and the later
-        /// queues run again next call, rows already written included.
+        /// Runs inserts, then updates, then deletes on one connection without a transaction. The
+        /// queues are cleared when the call ends, so each change runs once: after a failure, the
+        /// changes queued behind the failing one are dropped, not saved.
         /// </summary>
         public void SaveChanges()
         {
@@ -110,7 +110,6 @@ namespace DatabaseSample
                     Command.Parameters.AddRange(CreateParameters(item));
                     Command.ExecuteNonQuery();
                 }
-                inserted.Clear();
 
 
                 foreach (var item in updated)
@@ -120,7 +119,6 @@ namespace DatabaseSample
                     Command.Parameters.AddRange(CreateParameters(item));
                     Command.ExecuteNonQuery();
                 }
-                updated.Clear();
 
 
                 foreach (var item in deleted)
@@ -130,13 +128,15 @@ namespace DatabaseSample
                     Command.Parameters.AddRange(CreateParameters(item));
                     Command.ExecuteNonQuery();
                 }
-                deleted.Clear();
             }
             catch (Exception ex)
             {
             }
             finally
             {
+                inserted.Clear();
+                updated.Clear();
+                deleted.Clear();
                 SqlConnection.Close();
             }
         }

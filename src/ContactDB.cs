@@ -61,7 +61,7 @@ namespace DatabaseSample
 
         public List<Contact> SelectOrderDesc()
         {
-            ExecuteSelect("SELECT * FROM Contact ORDER BY LastName,FirstName Desc");
+            ExecuteSelect("SELECT * FROM Contact ORDER BY LastName Desc,FirstName Desc");
             return list;
         }
 

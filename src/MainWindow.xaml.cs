@@ -62,9 +62,7 @@ namespace DatabaseSample
             {
                 db.Insert(wndDetails.Contact);
                 db.SaveChanges();
-                // ContactID is not read back after the insert, so this item keeps 0 until the list
-                // is reloaded.
-                Contacts.Add(wndDetails.Contact);
+                btnFilter_Click(sender, e);
             }
         }
 
@@ -79,6 +77,7 @@ namespace DatabaseSample
                 db.Update(selectedContact);
                 db.SaveChanges();
             }
+            btnFilter_Click(sender, e);
         }
 
         private void btnDelete_Click(object sender, RoutedEventArgs e)

@@ -61,7 +61,7 @@ namespace DatabaseSample
             PhonePrefix phonePrefix = entity as PhonePrefix;
             StringBuilder stringBuilder = new StringBuilder();
             stringBuilder.AppendFormat(
-                "INSERT INTO Prefix (PhonePrefixID) VALUES ('{0}') ",
+                "INSERT INTO PhonePrefix (PhonePrefixID, Prefix) VALUES ('{0}', @Prefix) ",
                 phonePrefix.PhonePrefixID);
             return stringBuilder.ToString();
         }
@@ -82,8 +82,8 @@ namespace DatabaseSample
         }
 
         /// <summary>
-        /// A null Prefix is stored as an empty string. Update uses both parameters; the insert and
-        /// delete text carry the id inline instead.
+        /// A null Prefix is stored as an empty string. Update uses both parameters; the insert uses
+        /// @Prefix and carries the id inline, as the delete text does.
         /// </summary>
         protected override SqlParameter[] CreateParameters(BaseEntity entity)
         {
