@@ -204,11 +204,13 @@ namespace SqlServerStandIn
                         command.Parameters.AddRange(parameters);
                         using (SqliteDataReader reader = command.ExecuteReader())
                         {
-                            long rows = reader.FieldCount == 0 ? reader.RecordsAffected : 0;
+                            long rows = reader.RecordsAffected;
                             if (reader.FieldCount > 0)
+                            {
                                 ColMetaData(reader, result);
-                            for (; reader.FieldCount > 0 && reader.Read(); rows++)
-                                Row(reader, result);
+                                for (rows = 0; reader.Read(); rows++)
+                                    Row(reader, result);
+                            }
                             Done(result, done, 0x10, rows);
                         }
                     }
