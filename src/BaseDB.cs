@@ -61,7 +61,7 @@ namespace DatabaseSample
 
         /// <summary>
         /// CreatePOCO runs while the reader is open, so subclasses read SqlReader there. Exceptions
-        /// stop here, and callers get the list as filled up to the failing row.
+        /// reach the caller once the reader and the connection are closed.
         /// </summary>
         protected void ExecuteSelect(String query, params SqlParameter[] parameters)
         {
@@ -77,7 +77,7 @@ namespace DatabaseSample
             }
             catch (Exception ex)
             {
-             
+                throw;
             }
             finally
             {
@@ -91,7 +91,8 @@ namespace DatabaseSample
         /// <summary>
         /// Runs inserts, then updates, then deletes on one connection without a transaction. The
         /// queues are cleared when the call ends, so each change runs once: after a failure, the
-        /// changes queued behind the failing one are dropped, not saved.
+        /// changes queued behind the failing one are dropped, not saved, and the exception reaches
+        /// the caller.
         /// </summary>
         public void SaveChanges()
         {
@@ -131,6 +132,7 @@ namespace DatabaseSample
             }
             catch (Exception ex)
             {
+                throw;
             }
             finally
             {

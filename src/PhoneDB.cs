@@ -111,11 +111,11 @@ namespace DatabaseSample
             while (this.SqlReader.Read())
             {
                 Phone p = new Phone();
-                p.Contact = cdb.SelectByID((int)this.SqlReader["ContactID"]);
+                p.Contact = this.SqlReader["ContactID"] != DBNull.Value ? cdb.SelectByID((int)this.SqlReader["ContactID"]) : null;
                 p.Number = this.SqlReader["Number"].ToString();
-                // A NULL PhonePrefixID, or an id with no PhonePrefix row, throws and ends the read
-                // at this row.
-                p.PhonePrefix = pdb.SelectByID((int)this.SqlReader["PhonePrefixID"]);
+                // A NULL ContactID or PhonePrefixID leaves Contact or PhonePrefix null; an id with no
+                // row throws, and the load with it.
+                p.PhonePrefix = this.SqlReader["PhonePrefixID"] != DBNull.Value ? pdb.SelectByID((int)this.SqlReader["PhonePrefixID"]) : null;
                 p.PhoneID = (int)SqlReader["PhoneID"];
                 list.Add(p);
             }

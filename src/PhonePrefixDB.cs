@@ -35,7 +35,7 @@ namespace DatabaseSample
         public PhonePrefix SelectByID(int id)
         {
             ExecuteSelect("SELECT * FROM PhonePrefix WHERE PhonePrefixID = " + id);
-            // Throws InvalidOperationException when no prefix has this id, so PhoneDB's load stops
+            // Throws InvalidOperationException when no prefix has this id, so PhoneDB's load throws
             // at a phone whose prefix is missing.
             return list.First();
         }

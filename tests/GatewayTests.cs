@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.Linq;
 using Xunit;
 
@@ -125,6 +126,7 @@ namespace DatabaseSample.Tests
                 db.SelectOrderDesc().Where(c => c.LastName.StartsWith("Ord")).Select(c => c.FullName));
             Assert.Equal(new[] { "Ordsmith Ann", "Ordsmith Bo" },
                 db.Select("SELECT * FROM Contact WHERE LastName = 'Ordsmith' ORDER BY FirstName").Select(c => c.FullName));
+            Assert.Throws<SqlException>(() => db.Select("SELECT * FROM NoSuchTable"));
         }
 
         [Fact]
@@ -142,6 +144,12 @@ namespace DatabaseSample.Tests
             db.Delete(phone);
             db.SaveChanges();
             Assert.Empty(new PhoneDB().SelectByContact(contact.ContactID));
+
+            db.Insert(new Phone { Number = "5559999" });
+            db.SaveChanges();
+            Phone bare = new PhoneDB().Select("SELECT * FROM Phone WHERE Number = '5559999'").Single();
+            Assert.Null(bare.Contact);
+            Assert.Null(bare.PhonePrefix);
         }
 
         [Fact]
@@ -177,7 +185,7 @@ namespace DatabaseSample.Tests
             db.Insert(new PhonePrefix { PhonePrefixID = 9006, Prefix = "32" });
             db.SaveChanges();
             db.Insert(new PhonePrefix { PhonePrefixID = 9005, Prefix = "33" });
-            db.SaveChanges();
+            Assert.Throws<SqlException>(() => db.SaveChanges());
 
             PhonePrefixDB other = new PhonePrefixDB();
             other.Delete(new PhonePrefix { PhonePrefixID = 9005 });
