@@ -68,16 +68,11 @@ namespace DatabaseSample
             SqlCommand Command = new SqlCommand(query, SqlConnection);
             try
             {
-                Command.Connection = SqlConnection;
                 if (parameters != null)
                     Command.Parameters.AddRange(parameters);
                 SqlConnection.Open();
                 this.SqlReader = Command.ExecuteReader();
                 this.CreatePOCO();
-            }
-            catch (Exception ex)
-            {
-                throw;
             }
             finally
             {
@@ -129,10 +124,6 @@ namespace DatabaseSample
                     Command.Parameters.AddRange(CreateParameters(item));
                     Command.ExecuteNonQuery();
                 }
-            }
-            catch (Exception ex)
-            {
-                throw;
             }
             finally
             {
