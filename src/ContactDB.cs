@@ -77,8 +77,7 @@ namespace DatabaseSample
         private List<Phone> SelectPhones(int contact_id)
         {
             PhoneDB db = new PhoneDB();
-            List<Phone> phonelist = db.SelectByContact(contact_id);
-            return phonelist;
+            return db.SelectByContact(contact_id);
         }
         #endregion
 
